@@ -429,7 +429,7 @@ namespace CloudflareZoneImporter.Cloudflare
                     throw new CloudflareApiException(
                         response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == HttpStatusCode.Forbidden
                             ? CloudflareFailureKind.Authentication
-                            : CloudflareFailureKind.Http,
+                            : CloudflareFailureKind.Api,
                         null,
                         response.StatusCode);
                 }
@@ -444,7 +444,7 @@ namespace CloudflareZoneImporter.Cloudflare
                 throw new CloudflareApiException(
                     response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == HttpStatusCode.Forbidden
                         ? CloudflareFailureKind.Authentication
-                        : CloudflareFailureKind.Http,
+                        : CloudflareFailureKind.Api,
                     CloudflareApiClient.GetFirstErrorCode(envelope),
                     response.StatusCode);
             }

@@ -11,7 +11,7 @@ namespace CloudflareZoneImporter.Cloudflare
     {
         public CloudflareApiException(
             CloudflareFailureKind failureKind,
-            int? apiErrorCode,
+            int? apiErrorCode = null,
             HttpStatusCode? httpStatusCode = null)
             : base("The Cloudflare request failed.")
         {
