@@ -24,7 +24,8 @@ namespace CloudflareZoneImporter.Cloudflare
             this.httpClient = new HttpClient();
             // Request paths are relative and have no leading slash, so they resolve under the v4
             // prefix; the base address must keep its trailing slash for this.
-            this.httpClient.BaseAddress = new Uri(CloudflareApiClient.ApiBaseUrl, UriKind.Absolute);
+            // CLOUDFLARE_API_BASE_URL, when set, points the client at another server.
+            this.httpClient.BaseAddress = new Uri(Environment.GetEnvironmentVariable("CLOUDFLARE_API_BASE_URL") ?? CloudflareApiClient.ApiBaseUrl, UriKind.Absolute);
             this.httpClient.Timeout = TimeSpan.FromSeconds(30);
             this.jsonSerializer = new JavaScriptSerializer();
         }
