@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -45,7 +46,7 @@ namespace CloudflareZoneImporter.Tests
         }
 
         [Fact]
-        public void ConnectingWithSeveralAccountsLetsTheUserChooseOne()
+        public void ConnectingWithSeveralAccountsLetsTheUserChooseOneAndPageItsZones()
         {
             SynchronizationContext previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
@@ -53,6 +54,8 @@ namespace CloudflareZoneImporter.Tests
             {
                 using (new FakeCloudflareServer(request => request.Path == "user/tokens/verify"
                     ? FakeCloudflareServer.Ok(new { status = "active" })
+                    : request.Path == "zones"
+                    ? FakeCloudflareServer.Ok(new[] { new { id = "z1", name = "example.com", status = "active" } }, FakeCloudflareServer.Paging(2, 50, 1, 51, 2))
                     : FakeCloudflareServer.Ok(
                         new[]
                         {
@@ -82,11 +85,41 @@ namespace CloudflareZoneImporter.Tests
                     Assert.Equal("acc-2", Field<CloudflareAccountSummary>(form, "selectedDestinationAccount").Id);
                     Assert.Equal(string.Empty, filter.Text);
                     Assert.True(Field<Button>(form, "refreshZonesButton").Enabled);
+
+                    Click(form, "nextZonesPageButton_Click");
+                    PumpUntil(() => Field<Label>(form, "zonesPageLabel").Text == "Pagina 2 di 2");
+                    Assert.Equal("1 visualizzate - 51 zone totali", Field<Label>(form, "zonesCountLabel").Text);
+                    Assert.True(Field<Button>(form, "previousZonesPageButton").Enabled);
+                    Assert.False(Field<Button>(form, "nextZonesPageButton").Enabled);
                 }
             }
             finally
             {
                 SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        [Fact]
+        public void DnsRecordsShowAutoTtlAndProxiedState()
+        {
+            using (MainForm form = new MainForm())
+            {
+                DnsRecordViewResult records = new DnsRecordViewResult(
+                    new[]
+                    {
+                        new CloudflareDnsRecordSummary("r1", "A", "example.com", "192.0.2.1", 1, true),
+                        new CloudflareDnsRecordSummary("r2", "A", "www.example.com", "192.0.2.2", 300, false),
+                        new CloudflareDnsRecordSummary("r3", "MX", "example.com", "mail.example.com", null, null),
+                    },
+                    3,
+                    false);
+                form.GetType().GetMethod("PopulateDnsRecordViewer", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { records });
+
+                DataGridView grid = Field<DataGridView>(form, "dnsRecordsDataGridView");
+                Assert.Equal(new object[] { "A", "example.com", "192.0.2.1", "Auto", "Sì" }, new[] { 0, 1, 2, 3, 4 }.Select(cell => grid.Rows[0].Cells[cell].Value));
+                Assert.Equal(new object[] { "300", "No" }, new[] { 3, 4 }.Select(cell => grid.Rows[1].Cells[cell].Value));
+                Assert.Equal(new object[] { "-", "-" }, new[] { 3, 4 }.Select(cell => grid.Rows[2].Cells[cell].Value));
+                Assert.Equal("3 record DNS visualizzati.", Field<Label>(form, "dnsRecordsStatusLabel").Text);
             }
         }
 
