@@ -70,7 +70,7 @@ namespace CloudflareZoneImporter.Bind
             }
         }
 
-        private static ExportBindPreviewResult ReadStream(Stream stream)
+        private static ExportBindPreviewResult ReadStream(MemoryStream stream)
         {
             string origin = null;
             string defaultTtl = null;
@@ -133,9 +133,11 @@ namespace CloudflareZoneImporter.Bind
             }
             catch (DecoderFallbackException)
             {
+                // The reader decodes ahead of the line it returns, so the line that failed is
+                // found again from the start of the file.
                 throw new BindPreviewException(
                     "The file encoding could not be read safely.",
-                    lineNumber <= 0 ? (int?)null : lineNumber);
+                    FindUndecodableLineNumber(stream.ToArray()));
             }
 
             if (origin == null)
@@ -144,6 +146,20 @@ namespace CloudflareZoneImporter.Bind
             }
 
             return new ExportBindPreviewResult(origin, records);
+        }
+
+        private static int? FindUndecodableLineNumber(byte[] sourceFileBytes)
+        {
+            try
+            {
+                new UTF8Encoding(false, true).GetCharCount(sourceFileBytes);
+                return null;
+            }
+            catch (DecoderFallbackException exception)
+            {
+                string readablePrefix = Encoding.UTF8.GetString(sourceFileBytes, 0, exception.Index);
+                return readablePrefix.Replace("\r\n", "\n").Split('\r', '\n').Length;
+            }
         }
 
         private static string InferZoneFromAbsoluteOwners(IList<OwnerEvidence> owners)
