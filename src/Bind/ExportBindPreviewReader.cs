@@ -202,15 +202,15 @@ namespace CloudflareZoneImporter.Bind
 
                 bool everyOwnerMatchesCandidate = true;
                 bool hasChild = false;
-                foreach (string candidateOwner in distinctOwners.Keys)
+                foreach (string ownerName in distinctOwners.Keys)
                 {
-                    if (!IsSameNameOrSubdomain(candidateOwner, candidate.Key))
+                    if (!IsSameNameOrSubdomain(ownerName, candidate.Key))
                     {
                         everyOwnerMatchesCandidate = false;
                         break;
                     }
 
-                    if (!string.Equals(candidateOwner, candidate.Key, StringComparison.OrdinalIgnoreCase))
+                    if (!string.Equals(ownerName, candidate.Key, StringComparison.OrdinalIgnoreCase))
                     {
                         hasChild = true;
                     }
