@@ -683,10 +683,10 @@ namespace CloudflareZoneImporter
 
                 // The hash is taken from the same bytes the preview parses. Later reads must match
                 // it exactly before the file is uploaded.
-                byte[] writtenSha256;
+                byte[] previewSha256;
                 using (SHA256 sha256 = SHA256.Create())
                 {
-                    writtenSha256 = sha256.ComputeHash(fileContent);
+                    previewSha256 = sha256.ComputeHash(fileContent);
                 }
 
                 ExportBindPreviewResult previewResult = bindPreviewReader.Read(fileContent);
@@ -716,7 +716,7 @@ namespace CloudflareZoneImporter
                 activeImportDestinationAccountId = selectedDestinationAccount.Id;
                 activeBindFileLength = currentFile.Length;
                 activeBindFileLastWriteUtc = currentFile.LastWriteTimeUtc;
-                previewFileSha256 = writtenSha256;
+                previewFileSha256 = previewSha256;
                 activeBindPreviewRecordCount = previewResult.Records.Count;
                 bindFilePathTextBox.Text = activeBindFilePath;
                 detectedZoneLabel.Text = previewResult.ZoneName;
@@ -1999,9 +1999,7 @@ namespace CloudflareZoneImporter
                     break;
                 case ImportSessionState.PreviewReady:
                     previewStatusLabel.Text = string.Format(
-                        CultureInfo.
-
-                        InvariantCulture,
+                        CultureInfo.InvariantCulture,
                         "Stato anteprima: generata correttamente - {0} record; verificare i dati prima di procedere.",
                         activeBindPreviewRecordCount);
                     break;
@@ -2020,7 +2018,7 @@ namespace CloudflareZoneImporter
                 case ImportSessionState.ImportSucceeded:
                 case ImportSessionState.ImportFailed:
                 case ImportSessionState.ImportUnknown:
-                    // Esiti persistenti già illustrati nella riga di stato principale.
+                    // Outcome states already wrote their status above.
                     break;
             }
         }
