@@ -12,7 +12,7 @@ namespace CloudflareZoneImporter
     /// </summary>
     internal class NameserverInfoForm : Form
     {
-        private IContainer components;
+        private IContainer components = null;
         private Label zoneNameTitleLabel;
         private Label zoneNameValueLabel;
         private Label instructionsLabel;
@@ -63,7 +63,7 @@ namespace CloudflareZoneImporter
             }
             catch (ExternalException)
             {
-                MessageBox.Show(this, "Non è stato possibile copiare i nameserver negli appunti. Selezionare il testo e copiarlo manualmente.", "Appunti non disponibili", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                MessageBox.Show(this, "Non è stato possibile copiare i nameserver negli appunti. Selezionare il testo e copiarlo manualmente.", "Appunti non disponibili", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
